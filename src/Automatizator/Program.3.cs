@@ -3,7 +3,6 @@ using System.Threading;
 using System.Resources;
 using libModbus;
 using libSCPI;
-using libSCPI.PicotestM8115;
 using static libModbus.Modbus;
 using System.IO;
 using System.Diagnostics.Eventing.Reader;

@@ -741,6 +741,14 @@ namespace Automatizator
         }
 
         /// <summary>
+        /// Odečet Pst po každém kroku flikru, viz SynchronizujAOdecti1.
+        /// </summary>
+        private static void IepSite_Read(string logFile, libModbus.Modbus modbus)
+        {
+            SynchronizujAOdecti1(modbus, logFile);
+        }
+
+        /// <summary>
         /// Same body as SynchronizujAOdecti1, including the same register and format.
         /// </summary>
         private static void SynchronizujAOdecti2(libModbus.Modbus modbus, string logFile)
@@ -764,6 +772,20 @@ namespace Automatizator
             // Each task writes only its own slot arr[id], so several devices can be read in
             // parallel without sharing an element.
             await Task.Run(() => arr[id] = modbus[id].ReadModbusFloatArray(libModbus.Modbus.Volt_ULN1.Reg, 3, 4));
+        }
+
+        /// <summary>
+        /// Přístroje a jejich poslední načtená napětí pro ModbusSnifferTest; ad(id) načte přístroj id.
+        /// </summary>
+        class g
+        {
+            public libModbus.Modbus[] modbus;
+            public float[][] arr;
+
+            public Task ad(int id)
+            {
+                return NactiNapetiAsync(arr, modbus, id);
+            }
         }
 
         /// <summary>

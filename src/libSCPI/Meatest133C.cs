@@ -342,13 +342,13 @@ namespace libSCPI
             return true;
         }
         /// <summary>
-        /// The harm and phase arguments do not reach the command: a symmetric set of 0, -120 and
-        /// 120 degrees is always sent.
+        /// The harm argument does not reach the command: the symmetric set of 0, -120 and 120
+        /// degrees is sent, offset by phase as in CurrHarmDeg.
         /// </summary>
         public bool VoltHarmDeg(int harm,float amp, float phase)
         {
             phase *= (int)PhaseRotation;
-            string cmd2ex = string.Format("PACE:VOLT1 {0}\nPACE:VOLT1:PHAS {1}\nPACE:VOLT2 {2}\nPACE:VOLT2:PHAS {3}\nPACE:VOLT3 {4}\nPACE:VOLT3:PHAS {5}",amp,0, amp,  -120,amp,  120);
+            string cmd2ex = string.Format("PACE:VOLT1 {0}\nPACE:VOLT1:PHAS {1}\nPACE:VOLT2 {2}\nPACE:VOLT2:PHAS {3}\nPACE:VOLT3 {4}\nPACE:VOLT3:PHAS {5}",amp,0 + phase, amp,  -120 + phase,amp,  120 + phase);
             cmd2ex += GetSwitchState() ? "\nOUTP:STAT ON" : "";
             Command(cmd2ex);
             return true;
@@ -421,12 +421,11 @@ namespace libSCPI
         }
 
         /// <summary>
-        /// phase is negated here and again inside VoltHarmDeg, so the rotation is applied twice.
-        /// CurrHarmDegRange does the same through CurrHarmDeg.
+        /// This calibrator has no range to switch, so the Range forms send what the plain forms
+        /// send; the phase rotation is applied once, inside VoltHarmDeg and CurrHarmDeg.
         /// </summary>
         public bool VoltHarmDegRange(int harm, float amp, float phase)
         {
-            phase *= (int)PhaseRotation;
             VoltHarmDeg(harm, amp, phase);
             return true;
         }
@@ -439,7 +438,6 @@ namespace libSCPI
         }
         public bool CurrHarmDegRange(int harm, float amp, float phase)
         {
-            phase *= (int)PhaseRotation;
             CurrHarmDeg(harm, amp, phase);
             return true;
         }

@@ -1,7 +1,6 @@
 using System;
 using Ivi.Visa;
 using NationalInstruments.Visa;
-using Devices;
 
 namespace libSCPI{
     /// <summary>
@@ -58,9 +57,8 @@ namespace libSCPI{
 		
 		public float MeasV(int channel){
 			if(channel == 5){
-				// For channel 5, the measured value is channel 2 minus channel 3, unlike GetV,
-				// which adds them.
-				return MeasV(2) - MeasV(3);
+				// For channel 5, the measured voltages of channels 2 and 3 are added, as in GetV.
+				return MeasV(2) + MeasV(3);
 			}
 			if (!(channel == 1 || channel == 2 || channel == 3)){
 				Console.WriteLine("Channel musi byt 1, 2 nebo 3!");
@@ -221,5 +219,10 @@ namespace libSCPI{
             Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $":OUTP CH{channel},OFF");
         }
         #endregion member_methods
+
+        #region privates
+        private NationalInstruments.Visa.ResourceManager rs;
+        private MessageBasedSession mbSession;
+        #endregion privates
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using NationalInstruments.Visa;
 using Ivi.Visa;
-using Devices;
 
 
 namespace libSCPI
@@ -54,13 +53,12 @@ namespace libSCPI
             {
                 s2 = rawIO.ReadString();
                 // Takes the eighth comma-separated field of the basic-wave reply as the amplitude
-                // and strips its V unit. The point is replaced with a comma before parsing, which
-                // only works under a comma-decimal culture. Under other cultures TryParse may
-                // misread the value or return NaN.
+                // and strips its V unit. The point is replaced with the current culture's decimal
+                // separator before parsing, as in RigolDS4000.GetPhase.
                 string[] sa = s2.Split(',');
                 string sa8 = sa[7];
                 sa8 = sa8.TrimEnd('V');
-                sa8 = sa8.Replace('.', ',');
+                sa8 = sa8.Replace(".", System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 float result = float.TryParse(sa8, out result) ? result : float.NaN;
                 return result;
             }

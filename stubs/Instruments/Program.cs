@@ -42,7 +42,7 @@ namespace Instruments
             }
             TcpListener listener = new TcpListener(IPAddress.Parse(args[1]), port);
             listener.Start();
-            Console.WriteLine($"Instruments: {instrument} ready on {args[1]}:{port}");
+            Console.WriteLine($"Instruments: {instrument} připraven na {args[1]}:{port}");
             while (true)
             {
                 Socket client = listener.AcceptSocket();

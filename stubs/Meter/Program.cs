@@ -46,7 +46,7 @@ namespace Meter
             }
             if (rtu != null)
                 new Thread(() => ServeRtu(rtu)) { IsBackground = true }.Start();
-            Console.WriteLine("Meter ready");
+            Console.WriteLine("Meter: připraven");
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }
@@ -215,7 +215,7 @@ namespace Meter
         /// </summary>
         static byte[] QuadetorConfirmation(byte[] request)
         {
-            Console.WriteLine("Meter: reset");
+            Console.WriteLine("Meter: reset zařízení");
             byte[] reply = new byte[7];
             Array.Copy(request, reply, 5);
             ushort crc = Crc(reply, 5);

@@ -82,7 +82,7 @@ namespace Automatizator.Tests
             using Modbus modbus = new Modbus(1, address, 1502);
 
             Assert.Equal(0, modbus.QUADETORLongResetDevice());
-            Assert.NotNull(meter.Next(l => l == "Meter: reset"));
+            Assert.NotNull(meter.Next(l => l == "Meter: reset zařízení"));
         }
     }
 }

@@ -44,12 +44,12 @@ namespace Automatizator.Tests
         }
 
         /// <summary>
-        /// Starts a stand-in and waits until it says it is ready.
+        /// Starts a stand-in and waits until it says it is ready (připraven).
         /// </summary>
         public static StandIn Start(string name, params string[] args)
         {
             StandIn s = new StandIn(name, null, args);
-            if (s.Next(l => l.Contains("ready"), 20000) == null)
+            if (s.Next(l => l.Contains("připraven"), 20000) == null)
                 throw new Exception(name + " did not start: " + s.Output);
             return s;
         }

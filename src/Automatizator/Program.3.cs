@@ -808,7 +808,6 @@ namespace Automatizator
             meatest.CurrHarmDegRange(1, 0.1f * Inom * MulI, 36.87f);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.VoltHarmDeg(1, Uover * Unom * MulU, 0);
-            meatest.VoltHarmDeg(1, 1 * Unom * MulU, 0);
             meatest.CurrHarmDegRange(1, 0.1f * Inom * MulI, -60);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.CurrHarmDegRange(1, 0.1f * Inom * MulI, 0);
@@ -831,7 +830,6 @@ namespace Automatizator
             meatest.CurrHarmDegRange(1, 0.2f * Inom * MulI, 36.87f);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.VoltHarmDeg(1, Uover * Unom * MulU, 0);
-            meatest.VoltHarmDeg(1, 1 * Unom * MulU, 0);
             meatest.CurrHarmDegRange(1, 0.2f * Inom * MulI, -60);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.CurrHarmDegRange(1, 0.2f * Inom * MulI, 0);
@@ -854,7 +852,6 @@ namespace Automatizator
             meatest.CurrHarmDegRange(1, 1 * Inom * MulI, 36.87f);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.VoltHarmDeg(1, Uover * Unom * MulU, 0);
-            meatest.VoltHarmDeg(1, 1 * Unom * MulU, 0);
             meatest.CurrHarmDegRange(1, 1 * Inom * MulI, -60);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.CurrHarmDegRange(1, 1 * Inom * MulI, 0);
@@ -877,7 +874,6 @@ namespace Automatizator
             meatest.CurrHarmDegRange(1, Iover * Inom * MulI, 36.87f);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.VoltHarmDeg(1, Uover * Unom * MulU, 0);
-            meatest.VoltHarmDeg(1, 1 * Unom * MulU, 0);
             meatest.CurrHarmDegRange(1, Iover * Inom * MulI, -60);
             PrectiCeleEMI(modbus, Power_PF1.Reg, "0.000", logFile, 5000);
             meatest.CurrHarmDegRange(1, Iover * Inom * MulI, 0);

@@ -109,10 +109,9 @@ namespace Automatizator
                 {
                     output += harrI[50 * i + j].ToString(m.StringFormat) + "\t";
                 }
-                // The last phase row gets no newline here, so the block ends without a trailing
-                // empty line.
-                if (i != 2)
-                    output += "\n";
+                // Every phase row ends with a newline, so what is logged next starts on its own
+                // line.
+                output += "\n";
             }
 
             Console.WriteLine(output);
@@ -134,6 +133,7 @@ namespace Automatizator
             U.CurrHarmClear();
             U.CurrHarmOFF();
             U.SwOFF();
+            U.Dispose();
         }
 
         /// <summary>
@@ -1006,6 +1006,7 @@ namespace Automatizator
             U.SwOFF();
             Thread.Sleep(1000);
             U.Dispose();
+            m.Dispose();
         }
 
         /// <summary>
@@ -1099,6 +1100,7 @@ namespace Automatizator
                 Thread.Sleep(1000);
             }
 
+            gen.SwitchOFF(1);
             gen.Dispose();
         }
 
@@ -1129,6 +1131,7 @@ namespace Automatizator
             U.SwOFF();
             Thread.Sleep(1000);
             U.Dispose();
+            m.Dispose();
         }
 
         /// <summary>
@@ -1176,9 +1179,14 @@ namespace Automatizator
                     float rcm = m.ReadModbusFloat(libModbus.Modbus.RCM1.Reg);
                     string log = string.Format("{0:HH:mm:ss.fff}\t{1} Hz\t{2:0.000000} A", DateTime.Now, 50 * i, rcm);
                     Console.WriteLine(log);
-                    // This write has no try/catch: a file error ends the method with the
-                    // calibrator outputs still on.
-                    File.AppendAllText(logFile, log + Environment.NewLine);
+                    try
+                    {
+                        File.AppendAllText(logFile, log + Environment.NewLine);
+                    }
+                    catch (Exception)
+                    {
+                        Console.WriteLine("NEJDE ZAPISOVAT DO SOUBORU " + logFile + "!");
+                    }
                     Thread.Sleep(200);
                 }
                 U.CurrHarmDeg(i, 0f, 0f);
@@ -1189,6 +1197,7 @@ namespace Automatizator
             U.SwOFF();
             Thread.Sleep(1000);
             U.Dispose();
+            m.Dispose();
         }
 
     }

@@ -506,6 +506,7 @@ namespace Automatizator
             }
 
             flk.Dispose();
+            umd130s.Dispose();
         }
 
         static void FormezTest()
@@ -525,6 +526,7 @@ namespace Automatizator
             ls.VoltPhaseCurrPhase(U2, U2, U2, 0f, -120f, 120f, I2, I2, I2, 0f, -120f, 120f);
             Thread.Sleep(10000);
             ls.SwOFF();
+            ls.Dispose();
         }
 
         static void POTtest()
@@ -766,6 +768,7 @@ namespace Automatizator
                 Thread.Sleep(delay);
 
                 float[] U, I;
+                float F;
                 try
                 {
                     // One block read returns 26 floats from ULN1. Indices 0–2 are the phase
@@ -773,6 +776,7 @@ namespace Automatizator
                     // current block works the same way with 25 floats, using 0–2 and 22–24.
                     U = modbus.ReadModbusFloatArray(Modbus.Volt_ULN1.Reg, 26, 4);
                     I = modbus.ReadModbusFloatArray(Modbus.Curr_I1.Reg, 25, 4);
+                    F = modbus.ReadModbusFloat(Modbus.Misc_Freq.Reg);
                 }
                 catch (Exception e)
                 {
@@ -796,9 +800,7 @@ namespace Automatizator
                 dat = dat + I[22].ToString(format) + "\t";
                 dat = dat + I[23].ToString(format) + "\t";
                 dat = dat + I[24].ToString(format) + "\t";
-                // Frequency is read separately, outside the try block, so a failure here is not
-                // caught by the reconnect logic.
-                dat = dat + modbus.ReadModbusFloat(Modbus.Misc_Freq.Reg).ToString(format);
+                dat = dat + F.ToString(format);
 
                 // The timestamp uses invariant culture and is added outside the Replace call, so
                 // its dots stay dots in the file.

@@ -25,7 +25,7 @@ namespace libModbus
             mbIP = ip;  
             mbPort = port;
             System.Net.IPEndPoint ipLocalEndPoint = new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(ip)[0], port);
-            ETH = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            ETH = new System.Net.Sockets.Socket(ipLocalEndPoint.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
             ETH.ReceiveTimeout = 1000;
             ETH.Connect(ipLocalEndPoint);
             StringFormat = format;
@@ -39,10 +39,9 @@ namespace libModbus
         {
             if (ETH == null)
                 return;
-            if (ETH.Connected)
-                ETH.Close();
+            ETH.Close();
             System.Net.IPEndPoint ipLocalEndPoint = new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(mbIP)[0], mbPort);
-            ETH = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            ETH = new System.Net.Sockets.Socket(ipLocalEndPoint.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
             ETH.ReceiveTimeout = 1000;
             ETH.Connect(ipLocalEndPoint);
         }
@@ -243,10 +242,10 @@ namespace libModbus
         public static ModRegistr Volt_SymU2 = new ModRegistr(ETyp.Flt, "V", 0x113A);
         public static ModRegistr Volt_SymU0 = new ModRegistr(ETyp.Flt, "V", 0x113C);
 
-        public static ModRegistr Volt_TDDU1 = new ModRegistr(ETyp.Flt, "%", 0x123E);
-        public static ModRegistr Volt_TDDU2 = new ModRegistr(ETyp.Flt, "%", 0x1240);
-        public static ModRegistr Volt_TDDU3 = new ModRegistr(ETyp.Flt, "%", 0x1242);
-        public static ModRegistr Volt_TDDU4 = new ModRegistr(ETyp.Flt, "%", 0x1244);
+        public static ModRegistr Volt_TDDU1 = new ModRegistr(ETyp.Flt, "%", 0x113E);
+        public static ModRegistr Volt_TDDU2 = new ModRegistr(ETyp.Flt, "%", 0x1140);
+        public static ModRegistr Volt_TDDU3 = new ModRegistr(ETyp.Flt, "%", 0x1142);
+        public static ModRegistr Volt_TDDU4 = new ModRegistr(ETyp.Flt, "%", 0x1144);
 
         //proudy
         public static ModRegistr Curr_I1 = new ModRegistr(ETyp.Flt, "A", 0x1200);
@@ -350,20 +349,20 @@ namespace libModbus
         public static ModRegistr[] Harm_U3 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x14C8));
         public static ModRegistr[] Harm_UN = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x152C));
 
-        public static ModRegistr[] Harm_PhiU1 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x1590));
-        public static ModRegistr[] Harm_PhiU2 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x15F4));
-        public static ModRegistr[] Harm_PhiU3 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x1658));
-        public static ModRegistr[] Harm_PhiUN = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x16BC));
+        public static ModRegistr[] Harm_PhiU1 = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x1590));
+        public static ModRegistr[] Harm_PhiU2 = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x15F4));
+        public static ModRegistr[] Harm_PhiU3 = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x1658));
+        public static ModRegistr[] Harm_PhiUN = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x16BC));
 
         public static ModRegistr[] Harm_I1 = InitHarmArray(new ModRegistr(ETyp.Flt, "A", 0x1720));
         public static ModRegistr[] Harm_I2 = InitHarmArray(new ModRegistr(ETyp.Flt, "A", 0x1784));
         public static ModRegistr[] Harm_I3 = InitHarmArray(new ModRegistr(ETyp.Flt, "A", 0x17E8));
         public static ModRegistr[] Harm_IN = InitHarmArray(new ModRegistr(ETyp.Flt, "A", 0x184C));
 
-        public static ModRegistr[] Harm_PhiI1 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x18B0));
-        public static ModRegistr[] Harm_PhiI2 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x1914));
-        public static ModRegistr[] Harm_PhiI3 = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x1978));
-        public static ModRegistr[] Harm_PhiIN = InitHarmArray(new ModRegistr(ETyp.Flt, "V", 0x19DC));
+        public static ModRegistr[] Harm_PhiI1 = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x18B0));
+        public static ModRegistr[] Harm_PhiI2 = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x1914));
+        public static ModRegistr[] Harm_PhiI3 = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x1978));
+        public static ModRegistr[] Harm_PhiIN = InitHarmArray(new ModRegistr(ETyp.Flt, "rad", 0x19DC));
 
 
         //сумарная энергия
@@ -561,10 +560,9 @@ namespace libModbus
         }
 
         /// <summary>
-        /// Reads two consecutive registers as a big-endian IEEE float. Over TCP the result is taken
-        /// from offset 9 without any length check, so a short or empty reply decodes leftover zero
-        /// bytes. Over RTU, 3 attempts are made, and NaN is returned when the length or CRC is
-        /// wrong every time.
+        /// Reads two consecutive registers as a big-endian IEEE float. Over TCP NaN is returned
+        /// when the reply is not 13 bytes long, as for a timeout or an exception reply. Over RTU, 3
+        /// attempts are made, and NaN is returned when the length or CRC is wrong every time.
         /// </summary>
         public float ReadModbusFloat(UInt16 register, byte fce)
         {
@@ -585,6 +583,8 @@ namespace libModbus
 
                 byte[] buffer = new byte[1000];
                 int len = GetData(buffer);
+                if (len != 13)
+                    return float.NaN;
 
                 // Data starts at 9: the 7-byte MBAP header, the function byte and the byte count.
                 float x = getFloatBE(buffer, 9);
@@ -686,9 +686,8 @@ namespace libModbus
                 byte[] buffer = new byte[1000];
                 int len = GetData(buffer);
 
-                // Only an empty TCP reply is rejected. A partial reply still decodes num floats
-                // from whatever the buffer holds.
-                if (len == 0)
+                // A reply that does not hold all num floats is rejected, like an empty one.
+                if (len != 9 + num * 4)
                     throw new Exception("Nefunkční TCP spojení!");
 
                 for (int i = 0; i < num; i++)
@@ -834,7 +833,8 @@ namespace libModbus
 
         /// <summary>
         /// Reads four registers as a big-endian IEEE double. Over RTU the expected reply is 3 + 8 +
-        /// 2 = 13 bytes, and NaN is returned after 3 failed attempts.
+        /// 2 = 13 bytes, and NaN is returned after 3 failed attempts or for a TCP reply that is not 17
+        /// bytes long.
         /// </summary>
         public double ReadModbusDouble(UInt16 register, byte fce)
         {
@@ -852,6 +852,8 @@ namespace libModbus
 
                 byte[] buffer = new byte[1000];
                 int len = GetData(buffer);
+                if (len != 17)
+                    return Double.NaN;
 
                 double x = getDoubleBE(buffer, 9);
                 return x;
@@ -907,8 +909,9 @@ namespace libModbus
         }
 
         /// <summary>
-        /// Reads one register. Over RTU the expected reply is 7 bytes. After 3 failed attempts
-        /// 65535 is returned, which cannot be told apart from a register that really holds 0xFFFF.
+        /// Reads one register. Over RTU the expected reply is 7 bytes. After 3 failed attempts, or
+        /// for a TCP reply that is not 11 bytes long, 65535 is returned, which cannot be told apart
+        /// from a register that really holds 0xFFFF.
         /// </summary>
         public UInt16 ReadModbusU16(UInt16 register, byte fce)
         {
@@ -926,6 +929,8 @@ namespace libModbus
 
                 byte[] buffer = new byte[1000];
                 int len = GetData(buffer);
+                if (len != 11)
+                    return 65535;
 
                 UInt16 x = getU16BE(buffer, 9);
                 return x;
@@ -980,7 +985,7 @@ namespace libModbus
 
         /// <summary>
         /// Reads two registers as one big-endian 32-bit value, with the first register as the high
-        /// word. UInt32.MaxValue signals 3 failed RTU attempts.
+        /// word. UInt32.MaxValue signals 3 failed RTU attempts or a TCP reply that is not 13 bytes.
         /// </summary>
         public UInt32 ReadModbusU32(UInt16 register, byte fce)
         {
@@ -999,6 +1004,8 @@ namespace libModbus
 
                 byte[] buffer = new byte[1000];
                 int len = GetData(buffer);
+                if (len != 13)
+                    return UInt32.MaxValue;
 
                 UInt32 x = getU32BE(buffer, 9);
                 return x;
@@ -1052,7 +1059,8 @@ namespace libModbus
 
         /// <summary>
         /// Reads four registers as one big-endian 64-bit value, with the first register as the most
-        /// significant. UInt64.MaxValue signals 3 failed RTU attempts.
+        /// significant. UInt64.MaxValue signals 3 failed RTU attempts or a TCP reply that is not 17
+        /// bytes.
         /// </summary>
         public UInt64 ReadModbusU64(UInt16 register, byte fce)
         {
@@ -1070,6 +1078,8 @@ namespace libModbus
 
                 byte[] buffer = new byte[1000];
                 int len = GetData(buffer);
+                if (len != 17)
+                    return UInt64.MaxValue;
 
                 UInt64 x = getU64BE(buffer, 9);
                 return x;
@@ -1224,13 +1234,12 @@ namespace libModbus
                     int len = GetData(buffer);
 
                     // A normal RTU reply echoes address, function, register and count (6 bytes),
-                    // then the CRC.
+                    // then the CRC. One with a wrong CRC counts as a failed attempt.
                     if (len == 8)
                     {
                         crc = ModRTU_CRC(buffer, 6);
                         if ((buffer[6] == (byte)(crc & 0xFF)) && (buffer[7] == (byte)(crc >> 8)))
                             return 0;
-                        break;
                     }
 
                     retrycount--;
@@ -1245,9 +1254,7 @@ namespace libModbus
                             if ((buffer[3] == (byte)(crc & 0xFF)) && (buffer[4] == (byte)(crc >> 8)) && ((buffer[1] & 0x80) == 0x80))
                                 return buffer[2];
                         }
-                        else
-                            return -1;
-                        break;
+                        return -1;
                     }
 
                     continue;

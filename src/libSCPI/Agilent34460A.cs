@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using NationalInstruments.Visa;
 using Ivi.Visa;
 
@@ -44,8 +45,8 @@ namespace libSCPI
         #region methods
 
         /// <summary>
-        /// The range string is sent as is, for example "AUTO" or a number. float.TryParse uses the
-        /// current culture, so a comma-decimal locale may misread replies such as 1.23E+00.
+        /// The range string is sent as is, for example "AUTO" or a number. Replies such as 1.23E+00
+        /// are parsed with the invariant culture, whatever the machine's locale.
         /// </summary>
         public float GetDCV(string range = "AUTO")
         {
@@ -57,7 +58,7 @@ namespace libSCPI
             try
             {
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException)
@@ -77,7 +78,7 @@ namespace libSCPI
             try
             {
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException)
@@ -97,7 +98,7 @@ namespace libSCPI
             try
             {
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException)
@@ -119,7 +120,7 @@ namespace libSCPI
             try
             {
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException)
@@ -142,7 +143,7 @@ namespace libSCPI
             try
             {
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException)
@@ -162,7 +163,7 @@ namespace libSCPI
             try
             {
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException)

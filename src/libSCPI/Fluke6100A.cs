@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using System;
 using System.Threading;
+using System.Globalization;
 namespace libSCPI
 {
     /// <summary>
@@ -22,7 +23,7 @@ namespace libSCPI
         {
             IPEndPoint ipep = new IPEndPoint(IPAddress.Parse(ip), 1234);
             GPIB = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            GPIB.Connect(ipep);
+            try { GPIB.Connect(ipep); } catch { GPIB.Close(); throw; }
             // Nastaveni GPIB adapteru
             SendSetUpCommands();
             // Abeceda testu pro raw tcp port
@@ -126,12 +127,12 @@ namespace libSCPI
         {
             SendCmd("SOURce:FREQuency?");
             string data = GetData();
-            float freq = float.Parse(data);
+            float freq = float.Parse(data, CultureInfo.InvariantCulture);
             return freq;
         }
         public bool Frequency(float freq)
         {
-            Command($"SOURce:FREQuency {freq}");
+            Command(FormattableString.Invariant($"SOURce:FREQuency {freq}"));
             return true;
         }
         /// <summary>
@@ -211,12 +212,12 @@ namespace libSCPI
         /// </summary>
         public bool VoltInterharmA(float freq, float amp)
         {
-            Command($"SOURce:PHASe1:VOLTage:IHARmonics:SIGNal1 ON,{amp},{freq}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:VOLTage:IHARmonics:SIGNal1 ON,{amp},{freq}"));
             return true;
         }
         public bool VoltInterharmB(float amp, float freq)
         {
-            Command($"SOURce:PHASe1:VOLTage:IHARmonics:SIGNal2 ON,{amp},{freq}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:VOLTage:IHARmonics:SIGNal2 ON,{amp},{freq}"));
             return true;
         }
         public bool VoltRange(string range)
@@ -234,13 +235,13 @@ namespace libSCPI
         public bool VoltHarmDeg(int harm, float amp, float phase)
         {
             Command("UNIT:ANGLe DEG");
-            Command($"SOURce:PHASe1:VOLTage:MHARmonics:HARMonic{harm} {amp},{phase}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:VOLTage:MHARmonics:HARMonic{harm} {amp},{phase}"));
             return true;
         }
         public bool VoltHarmRad(int harm, float amp, float phase)
         {
             Command("UNIT:ANGLe RAD");
-            Command($"SOURce:PHASe1:VOLTage:MHARmonics:HARMonic{harm} {amp},{phase}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:VOLTage:MHARmonics:HARMonic{harm} {amp},{phase}"));
             return true;
         }
         /// <summary>
@@ -264,9 +265,9 @@ namespace libSCPI
             string data1 = GetData();
             string[] s1 = data1.Split((new char[] { ',', '\n' }));
             // Both reported limits are reformatted to one decimal so they can be compared as text
-            // with the table entry. float.Parse uses the current culture, so the decimal separator
-            // depends on the machine settings.
-            string range2 = float.Parse(s1[0]).ToString("0.0") + "," + float.Parse(s1[1]).ToString("0.0");
+            // with the table entry. Both steps use the invariant culture, as the instrument and the
+            // table write a decimal point.
+            string range2 = float.Parse(s1[0], CultureInfo.InvariantCulture).ToString("0.0", CultureInfo.InvariantCulture) + "," + float.Parse(s1[1], CultureInfo.InvariantCulture).ToString("0.0", CultureInfo.InvariantCulture);
             bool hrmstate = false, Output = false;
             // The previous states are read only when the range changes. Otherwise both flags stay
             // false, and line 239 and line 240 leave the outputs as they are.
@@ -282,11 +283,11 @@ namespace libSCPI
                 // The range is requested as volt,volt so the instrument chooses the smallest range
                 // that contains the value. The floor is 1 V.
                 if (volt <= 1) VoltRange($"1.0,1.0");
-                else VoltRange(volt.ToString() + "," + volt.ToString());
+                else VoltRange(volt.ToString(CultureInfo.InvariantCulture) + "," + volt.ToString(CultureInfo.InvariantCulture));
                 SendCmd("SOURce:PHASe1:VOLTage:RANGe? LOW");
-                float range1 = float.Parse(GetData());
+                float range1 = float.Parse(GetData(), CultureInfo.InvariantCulture);
                 SendCmd("SOURce:PHASe1:VOLTage:RANGe? HIGH");
-                float range3 = float.Parse(GetData());
+                float range3 = float.Parse(GetData(), CultureInfo.InvariantCulture);
                 Console.WriteLine("Prepinam rozsah pro " + volt.ToString("0.000") + "V: " + range1.ToString("0.00") + "-" + range3.ToString("0.00") + "V");
             }
             bool setUp = VoltHarmDeg(harm, volt, phase);
@@ -349,9 +350,9 @@ namespace libSCPI
             Command("SOURce:PHASe1:VOLTage:FLICker:STATe OFF");
             Command("SOURce:PHASe1:VOLTage:FLICker:SHAPe RECTangular");
             Command("SOURce:PHASe1:VOLTage:FLICker:DUTY 50");
-            Command($"SOURce:PHASe1:VOLTage:FLICker:DEPTh {fluct}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:VOLTage:FLICker:DEPTh {fluct}"));
             Command("SOURce:PHASe1:VOLTage:FLICker:FREQuency:UNIT CPM");
-            Command($"SOURce:PHASe1:VOLTage:FLICker:FREQuency {CPM}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:VOLTage:FLICker:FREQuency {CPM}"));
             Command("SOURce:PHASe1:VOLTage:FLICker:STATe ON");
             SwON();
             return true;
@@ -397,13 +398,13 @@ namespace libSCPI
         public bool CurrHarmDeg(int harm, float amp, float phase)
         {
             Command("UNIT:ANGLe DEG");
-            Command($"SOURce:PHASe1:CURRent:MHARmonics:HARMonic{harm} {amp},{phase}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:CURRent:MHARmonics:HARMonic{harm} {amp},{phase}"));
             return true;
         }
         public bool CurrHarmRad(int harm, float amp, float phase)
         {
             Command("UNIT:ANGLe RAD");
-            Command($"SOURce:PHASe1:CURRent:MHARmonics:HARMonic{harm} {amp},{phase}");
+            Command(FormattableString.Invariant($"SOURce:PHASe1:CURRent:MHARmonics:HARMonic{harm} {amp},{phase}"));
             return true;
 
         }
@@ -425,7 +426,7 @@ namespace libSCPI
             SendCmd("SOURce:PHASe1:CURRent:RANGe?");
             string data1 = GetData();
             string[] s1 = data1.Split((new char[] { ',', '\n' }));
-            string range2 = float.Parse(s1[0]).ToString("0.00") + "," + float.Parse(s1[1]).ToString("0.00");
+            string range2 = float.Parse(s1[0], CultureInfo.InvariantCulture).ToString("0.00", CultureInfo.InvariantCulture) + "," + float.Parse(s1[1], CultureInfo.InvariantCulture).ToString("0.00", CultureInfo.InvariantCulture);
             bool hrmstate = false;
             if (range2 != range)
             {
@@ -434,11 +435,11 @@ namespace libSCPI
                 hrmstate = int.Parse(data1) == 1 ? true : false;
                 CurrSwOFF();
                 if (amp < 0.05) CurrRange($"0.05,0.05");
-                else CurrRange(amp.ToString() + "," + amp.ToString());
+                else CurrRange(amp.ToString(CultureInfo.InvariantCulture) + "," + amp.ToString(CultureInfo.InvariantCulture));
                 SendCmd("SOURce:PHASe1:CURRent:RANGe? LOW");
-                float range1 = float.Parse(GetData());
+                float range1 = float.Parse(GetData(), CultureInfo.InvariantCulture);
                 SendCmd("SOURce:PHASe1:CURRent:RANGe? HIGH");
-                float range3 = float.Parse(GetData());
+                float range3 = float.Parse(GetData(), CultureInfo.InvariantCulture);
                 Console.WriteLine("Prepinam rozsah pro " + amp.ToString("0.000") + "A: " + range1.ToString("0.00") + "-" + range3.ToString("0.00") + "A");
             }
             bool setUp = CurrHarmDeg(harm, amp, phase);

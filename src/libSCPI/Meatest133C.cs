@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -43,12 +44,13 @@ namespace libSCPI
 
 
         /// <summary>
-        /// Opens a fresh connection, disconnecting a live one first. FlickerSet calls this again,
-        /// so any other caller's pending replies are lost.
+        /// Opens a fresh connection, disconnecting and closing the old one first. FlickerSet calls
+        /// this again, so any other caller's pending replies are lost.
         /// </summary>
         private void TelnetSetupCon()
         {
             if (TELNET != null) if (TELNET.Connected) TELNET.Disconnect(true);
+            TELNET?.Close();
             IPAddress IP = IPAddress.Parse(mIP);
             IPEndPoint EP = new IPEndPoint(IP, 23);
             TELNET = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -103,7 +105,7 @@ namespace libSCPI
         }
         /// <summary>
         /// Waits up to about 2 s (200 polls of 10 ms) for at least 3 bytes, then keeps waiting
-        /// while more bytes keep arriving. It returns null only when Receive throws.
+        /// while more bytes keep arriving. It returns null when nothing arrived or Receive throws.
         /// </summary>
         private string GetData()
         {
@@ -135,6 +137,7 @@ namespace libSCPI
                     mycnt--;
                     Thread.Sleep(10);
                 }
+                if (TELNET.Available == 0) return null;
                 // A reply is read into at most 1000 bytes. The string is decoded from the whole
                 // buffer, so it carries trailing NUL characters after the reply text.
                 Byte[] buff = new Byte[1000];
@@ -189,7 +192,7 @@ namespace libSCPI
             {
                 Command("PACE:FREQ?");
                 String s = GetData();
-                f = float.Parse(s);
+                f = float.Parse(s, CultureInfo.InvariantCulture);
             }
             while (f < 15 || f > 1000);
 
@@ -197,7 +200,7 @@ namespace libSCPI
         }
        
         public bool Frequency(float freq){
-            string cmd2ex = string.Format("PACE:FREQ {0}", freq);
+            string cmd2ex = string.Format(CultureInfo.InvariantCulture, "PACE:FREQ {0}", freq);
             // Appends OUTP:STAT ON only when the output was already on, so setting the frequency
             // leaves the output state as it was.
             cmd2ex += GetSwitchState() ? "\nOUTP:STAT ON" : "";
@@ -253,9 +256,9 @@ namespace libSCPI
         public bool Volt(float amp,int channel=0) {
             string cmd2ex = "";
             string enter = "";
-            if (channel == 0 || channel == 1) { cmd2ex = string.Format("PACE:VOLT1 {0}", amp); enter = "\n"; }
-            if (channel == 0 || channel == 2) { cmd2ex = cmd2ex+ string.Format("{0}PACE:VOLT2 {1}", enter,amp); enter = "\n"; }
-            if (channel == 0 || channel == 3) { cmd2ex = cmd2ex + string.Format("{0}PACE:VOLT3 {1}", enter, amp); }
+            if (channel == 0 || channel == 1) { cmd2ex = string.Format(CultureInfo.InvariantCulture, "PACE:VOLT1 {0}", amp); enter = "\n"; }
+            if (channel == 0 || channel == 2) { cmd2ex = cmd2ex+ string.Format(CultureInfo.InvariantCulture, "{0}PACE:VOLT2 {1}", enter,amp); enter = "\n"; }
+            if (channel == 0 || channel == 3) { cmd2ex = cmd2ex + string.Format(CultureInfo.InvariantCulture, "{0}PACE:VOLT3 {1}", enter, amp); }
             Command(cmd2ex);
             return true;
         }
@@ -267,11 +270,11 @@ namespace libSCPI
             // Sets the angle unit to degrees before any phase value is sent.
             string cmd2ex = "OUTP:UNIT DEG";
             if (channel == 0 || channel == 1)
-                cmd2ex += string.Format("\nPACE:VOLT1:PHAS {0}", phase);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:VOLT1:PHAS {0}", phase);
             if (channel == 0 || channel == 2)
-                cmd2ex += string.Format("\nPACE:VOLT2:PHAS {0}", phase);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:VOLT2:PHAS {0}", phase);
             if (channel == 0 || channel == 3)
-                cmd2ex += string.Format("\nPACE:VOLT3:PHAS {0}", phase);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:VOLT3:PHAS {0}", phase);
             Command(cmd2ex);
             return true;
         }
@@ -300,9 +303,9 @@ namespace libSCPI
         {
             string cmd2ex = "";
             string enter = "";
-            if (channel == 0 || channel == 1) { cmd2ex = string.Format("PACE:CURR1 {0}", amp); enter = "\n"; }
-            if (channel == 0 || channel == 2) { cmd2ex = cmd2ex + string.Format("{0}PACE:CURR2 {1}", enter, amp); enter = "\n"; }
-            if (channel == 0 || channel == 3) { cmd2ex = cmd2ex + string.Format("{0}PACE:CURR3 {1}", enter, amp); }
+            if (channel == 0 || channel == 1) { cmd2ex = string.Format(CultureInfo.InvariantCulture, "PACE:CURR1 {0}", amp); enter = "\n"; }
+            if (channel == 0 || channel == 2) { cmd2ex = cmd2ex + string.Format(CultureInfo.InvariantCulture, "{0}PACE:CURR2 {1}", enter, amp); enter = "\n"; }
+            if (channel == 0 || channel == 3) { cmd2ex = cmd2ex + string.Format(CultureInfo.InvariantCulture, "{0}PACE:CURR3 {1}", enter, amp); }
             Command(cmd2ex);
             return true;
         }
@@ -311,11 +314,11 @@ namespace libSCPI
             phase *= (int)PhaseRotation;
             string cmd2ex = "OUTP:UNIT DEG";
             if (channel == 0 || channel == 1)
-                cmd2ex += string.Format("\nPACE:CURR1:PHAS {0}", phase);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:CURR1:PHAS {0}", phase);
             if (channel == 0 || channel == 2)
-                cmd2ex += string.Format("\nPACE:CURR2:PHAS {0}", phase);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:CURR2:PHAS {0}", phase);
             if (channel == 0 || channel == 3)
-                cmd2ex += string.Format("\nPACE:CURR3:PHAS {0}", phase);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:CURR3:PHAS {0}", phase);
             Command(cmd2ex);
             return true;
         }
@@ -327,16 +330,16 @@ namespace libSCPI
             ip1 *= (int)PhaseRotation;
             ip2 *= (int)PhaseRotation;
             ip3 *= (int)PhaseRotation;
-            string cmd2ex = string.Format("PACE:VOLT1 {0}\nPACE:VOLT1:PHAS {1}\nPACE:VOLT2 {2}\nPACE:VOLT2:PHAS {3}\nPACE:VOLT3 {4}\nPACE:VOLT3:PHAS {5}",u1,up1,u2,up2,u3,up3);
+            string cmd2ex = string.Format(CultureInfo.InvariantCulture, "PACE:VOLT1 {0}\nPACE:VOLT1:PHAS {1}\nPACE:VOLT2 {2}\nPACE:VOLT2:PHAS {3}\nPACE:VOLT3 {4}\nPACE:VOLT3:PHAS {5}",u1,up1,u2,up2,u3,up3);
             // The output-on command is placed between the voltage and the current settings when
             // the output was already on.
             cmd2ex += GetSwitchState() ? "\nOUTP:STAT ON" : "";
-            cmd2ex += string.Format("\nPACE:CURR1 {0}\nPACE:CURR1:PHAS {1}\nPACE:CURR2 {2}\nPACE:CURR2:PHAS {3}\nPACE:CURR3 {4}\nPACE:CURR3:PHAS {5}",i1,ip1,i2,ip2,i3,ip3);
+            cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPACE:CURR1 {0}\nPACE:CURR1:PHAS {1}\nPACE:CURR2 {2}\nPACE:CURR2:PHAS {3}\nPACE:CURR3 {4}\nPACE:CURR3:PHAS {5}",i1,ip1,i2,ip2,i3,ip3);
             Command(cmd2ex);
             return true;
         }
         public bool Volt3F(float u1,float u2,float u3) {
-            string cmd2ex = string.Format("PACE:VOLT1 {0}\nPACE:VOLT2 {1}\nPACE:VOLT3 {2}", u1, u2, u3);
+            string cmd2ex = string.Format(CultureInfo.InvariantCulture, "PACE:VOLT1 {0}\nPACE:VOLT2 {1}\nPACE:VOLT3 {2}", u1, u2, u3);
             cmd2ex += GetSwitchState() ? "\nOUTP:STAT ON" : "";
             Command(cmd2ex);
             return true;
@@ -348,7 +351,7 @@ namespace libSCPI
         public bool VoltHarmDeg(int harm,float amp, float phase)
         {
             phase *= (int)PhaseRotation;
-            string cmd2ex = string.Format("PACE:VOLT1 {0}\nPACE:VOLT1:PHAS {1}\nPACE:VOLT2 {2}\nPACE:VOLT2:PHAS {3}\nPACE:VOLT3 {4}\nPACE:VOLT3:PHAS {5}",amp,0 + phase, amp,  -120 + phase,amp,  120 + phase);
+            string cmd2ex = string.Format(CultureInfo.InvariantCulture, "PACE:VOLT1 {0}\nPACE:VOLT1:PHAS {1}\nPACE:VOLT2 {2}\nPACE:VOLT2:PHAS {3}\nPACE:VOLT3 {4}\nPACE:VOLT3:PHAS {5}",amp,0 + phase, amp,  -120 + phase,amp,  120 + phase);
             cmd2ex += GetSwitchState() ? "\nOUTP:STAT ON" : "";
             Command(cmd2ex);
             return true;
@@ -408,13 +411,13 @@ namespace libSCPI
             fluct = fluct / 2;
             // Reconnects before sending the flicker setup.
             TelnetSetupCon();
-            string help = string.Format("PHAR:VOLT1 {0}\nPHAR:VOLT2 {0}\nPHAR:VOLT3 {0}",amp);
-            help += string.Format("\nPHAR:VOLT1:PHAS {0}\nPHAR:VOLT2:PHAS {1}\nPHAR:VOLT3:PHAS {2}", 0, -120, 120);
+            string help = string.Format(CultureInfo.InvariantCulture, "PHAR:VOLT1 {0}\nPHAR:VOLT2 {0}\nPHAR:VOLT3 {0}",amp);
+            help += string.Format(CultureInfo.InvariantCulture, "\nPHAR:VOLT1:PHAS {0}\nPHAR:VOLT2:PHAS {1}\nPHAR:VOLT3:PHAS {2}", 0, -120, 120);
             help += "\nPHAR:VOLT1:ENAB ON\nPHAR:VOLT2:ENAB ON\nPHAR:VOLT3:ENAB ON";
-            help += string.Format("\nPHAR:VOLT1:MOD {0}\nPHAR:VOLT2:MOD {0}\nPHAR:VOLT3:MOD {0}",fluct);
+            help += string.Format(CultureInfo.InvariantCulture, "\nPHAR:VOLT1:MOD {0}\nPHAR:VOLT2:MOD {0}\nPHAR:VOLT3:MOD {0}",fluct);
             help += "\nPHAR:VOLT1:MOD:SHAP RECT\nPHAR:VOLT2:MOD:SHAP RECT\nPHAR:VOLT3:MOD:SHAP RECT";
             help += "\nPHAR:VOLT1:MOD:DUTY 50\nPHAR:VOLT2:MOD:DUTY 50\nPHAR:VOLT3:MOD:DUTY 50";
-            help += string.Format("\nPHAR:FREQ {0}\nPHAR:FREQ:MOD {1}",frequency,fre);
+            help += string.Format(CultureInfo.InvariantCulture, "\nPHAR:FREQ {0}\nPHAR:FREQ:MOD {1}",frequency,fre);
             help += "\nOUTP:STAT ON";
             Command(help);
             return true;
@@ -433,7 +436,7 @@ namespace libSCPI
         {
             phase *= (int)PhaseRotation;
             // Offsets the symmetric three-phase current set of 0, -120 and 120 degrees by phase.
-            Command(string.Format("PACE:CURR1 {0}\nPACE:CURR1:PHAS {1}\nPACE:CURR2 {2}\nPACE:CURR2:PHAS {3}\nPACE:CURR3 {4}\nPACE:CURR3:PHAS {5}", amp, 0 + phase, amp, -120 + phase, amp, 120 + phase));
+            Command(string.Format(CultureInfo.InvariantCulture, "PACE:CURR1 {0}\nPACE:CURR1:PHAS {1}\nPACE:CURR2 {2}\nPACE:CURR2:PHAS {3}\nPACE:CURR3 {4}\nPACE:CURR3:PHAS {5}", amp, 0 + phase, amp, -120 + phase, amp, 120 + phase));
             return true;
         }
         public bool CurrHarmDegRange(int harm, float amp, float phase)
@@ -445,7 +448,7 @@ namespace libSCPI
         public bool VoltCurPhase3F(float volt, float amp,float phase)
         {
             phase *= (int)PhaseRotation;
-            Command(string.Format("PAC:VOLT {0}\nPAC:CURR {1}\nPAC:PHAS {2}\n", volt, amp, phase));
+            Command(string.Format(CultureInfo.InvariantCulture, "PAC:VOLT {0}\nPAC:CURR {1}\nPAC:PHAS {2}\n", volt, amp, phase));
             return true;
         }
 
@@ -500,11 +503,11 @@ namespace libSCPI
             phase *= (int)PhaseRotation;
             string cmd2ex = "OUTP:UNIT DEG";
             if (channel == 0 || channel == 1)
-                cmd2ex += string.Format("\nPDIP:VOLT1 {0}\nPDIP:VOLT1:PHAS {1}\nPDIP:VOLT1:ENAB ON\nPDIP:VOLT1:CHAN {2}\n",amp,phase,change);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPDIP:VOLT1 {0}\nPDIP:VOLT1:PHAS {1}\nPDIP:VOLT1:ENAB ON\nPDIP:VOLT1:CHAN {2}\n",amp,phase,change);
             if (channel == 0 || channel == 2)
-                cmd2ex += string.Format("\nPDIP:VOLT2 {0}\nPDIP:VOLT2:PHAS {1}\nPDIP:VOLT2:ENAB ON\nPDIP:VOLT2:CHAN {2}",amp,phase,change);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPDIP:VOLT2 {0}\nPDIP:VOLT2:PHAS {1}\nPDIP:VOLT2:ENAB ON\nPDIP:VOLT2:CHAN {2}",amp,phase,change);
             if (channel == 0 || channel == 3)
-                cmd2ex += string.Format("\nPDIP:VOLT3 {0}\nPDIP:VOLT3:PHAS {1}\nPDIP:VOLT3:ENAB ON\nPDIP:VOLT3:CHAN {2}",amp,phase,change);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPDIP:VOLT3 {0}\nPDIP:VOLT3:PHAS {1}\nPDIP:VOLT3:ENAB ON\nPDIP:VOLT3:CHAN {2}",amp,phase,change);
             Command(cmd2ex);
             return true;
         }
@@ -513,11 +516,11 @@ namespace libSCPI
             phase *= (int)PhaseRotation;
             string cmd2ex = "OUTP:UNIT DEG";
             if (channel == 0 || channel == 1)
-                cmd2ex += string.Format("\nPDIP:CURR1 {0}\nPDIP:CURR1:PHAS {1}\nPDIP:CURR1:ENAB ON\nPDIP:CURR1:CHAN {2}", amp, phase, change);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPDIP:CURR1 {0}\nPDIP:CURR1:PHAS {1}\nPDIP:CURR1:ENAB ON\nPDIP:CURR1:CHAN {2}", amp, phase, change);
             if (channel == 0 || channel == 2)
-                cmd2ex += string.Format("\nPDIP:CURR2 {0}\nPDIP:CURR2:PHAS {1}\nPDIP:CURR2:ENAB ON\nPDIP:CURR2:CHAN {2}", amp, phase, change);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPDIP:CURR2 {0}\nPDIP:CURR2:PHAS {1}\nPDIP:CURR2:ENAB ON\nPDIP:CURR2:CHAN {2}", amp, phase, change);
             if (channel == 0 || channel == 3)
-                cmd2ex += string.Format("\nPDIP:CURR3 {0}\nPDIP:CURR3:PHAS {1}\nPDIP:CURR3:ENAB ON\nPDIP:CURR3:CHAN {2}", amp, phase, change);
+                cmd2ex += string.Format(CultureInfo.InvariantCulture, "\nPDIP:CURR3 {0}\nPDIP:CURR3:PHAS {1}\nPDIP:CURR3:ENAB ON\nPDIP:CURR3:CHAN {2}", amp, phase, change);
             Command(cmd2ex);
             return true;
         }
@@ -526,13 +529,13 @@ namespace libSCPI
         /// </summary>
         public bool DIPSetTiming(float t1,float t2,float t3,float t4,float t5)
         {
-            string cmd2ex=string.Format("PDIP:TIME {0}, {1}, {2}, {3}, {4}\n",t1,t2,t3,t4,t5);
+            string cmd2ex=string.Format(CultureInfo.InvariantCulture, "PDIP:TIME {0}, {1}, {2}, {3}, {4}\n",t1,t2,t3,t4,t5);
             Command(cmd2ex);
             return true;
         }
         public bool DIPSetFrequency(float freq)
         {
-            string cmd2ex = string.Format("PDIP:FREQ {0}\n", freq);
+            string cmd2ex = string.Format(CultureInfo.InvariantCulture, "PDIP:FREQ {0}\n", freq);
             Command(cmd2ex);
             return true;
         }

@@ -16,21 +16,24 @@ namespace libSCPI
 
         public POT(string ip, int port)
         {
-            // Only the first resolved address is used. The socket below is IPv4 only, so a name
-            // that resolves first to IPv6 fails on Connect.
+            // Only the first resolved address is used, and the socket takes its address family.
             IPEndPoint server = new IPEndPoint(Dns.GetHostAddresses(ip)[0], port);
 
-            ETH = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            ETH = new Socket(server.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             // This timeout applies to Receive only. A silent unit makes Receive throw
             // SocketException after 1 s.
             ETH.ReceiveTimeout = 1000;
-            ETH.Connect(server);
-            ETH.Send(Encoding.ASCII.GetBytes("CH:2:OUT:?\n"));
-
             byte[] data = new byte[100];
-            // A single Receive call may return less than a full reply. Unused bytes stay 0, and
-            // they print as NUL characters.
-            ETH.Receive(data);
+            try
+            {
+                ETH.Connect(server);
+                ETH.Send(Encoding.ASCII.GetBytes("CH:2:OUT:?\n"));
+
+                // A single Receive call may return less than a full reply. Unused bytes stay 0, and
+                // they print as NUL characters.
+                ETH.Receive(data);
+            }
+            catch { ETH.Close(); throw; }
 
             Console.WriteLine(Encoding.ASCII.GetString(data));
         }
@@ -137,7 +140,7 @@ namespace libSCPI
             if (TestAddressErrorForQuery(addr))
                 throw (new Exception("Odeslán dotaz více jednotkám najednou - došlo by ke kolizi odpovědí!"));
             // A 1000-byte buffer is used for history, compared with 100 for the other queries. A
-            // longer reply is cut at the size of one Receive.
+            // longer reply is read in several Receive calls, until nothing more is waiting.
             byte[] data = new byte[1000];
 
             System.Threading.Thread.Sleep(500);
@@ -149,9 +152,13 @@ namespace libSCPI
             if (ETH.Available == 0)
                 throw (new Exception("Žádná odpověď."));
 
-            ETH.Receive(data);
-
-            Console.WriteLine(Encoding.ASCII.GetString(data));
+            do
+            {
+                int n = ETH.Receive(data);
+                Console.Write(Encoding.ASCII.GetString(data, 0, n));
+                System.Threading.Thread.Sleep(100);
+            } while (ETH.Available > 0);
+            Console.WriteLine();
         }
     }
 }

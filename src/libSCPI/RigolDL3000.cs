@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using NationalInstruments.Visa;
 using NationalInstruments.Visa.Internal;
@@ -116,10 +117,9 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                // float.TryParse uses the current thread culture. On a culture with a decimal
-                // comma, a reply such as "1.5" can be misread or rejected, and a rejected reply
-                // ends up as NaN.
-                if (float.TryParse(r, out float m))
+                // The reply is parsed with the invariant culture, so "1.5" reads the same on a
+                // decimal-comma machine. An unparsable reply ends up as NaN.
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -164,8 +164,8 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                // Parsed with the current culture, as in MeasV.
-                if (float.TryParse(r, out float m))
+                // Parsed with the invariant culture, as in MeasV.
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -195,7 +195,7 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                if (float.TryParse(r, out float m))
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -223,7 +223,7 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                if (float.TryParse(r, out float m))
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -251,7 +251,7 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                if (float.TryParse(r, out float m))
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -279,7 +279,7 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                if (float.TryParse(r, out float m))
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -308,7 +308,7 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                if (float.TryParse(r, out float m))
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -336,7 +336,7 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                if (float.TryParse(r, out float m))
+                if (float.TryParse(r, NumberStyles.Float, CultureInfo.InvariantCulture, out float m))
                 {
                     return m;
                 }
@@ -370,7 +370,7 @@ namespace libSCPI
                 // empty reply yields a single NaN.
                 string[] splited = r.Split(',');
 
-                data = splited.Select(a => float.TryParse(a, out float m) ? m : float.NaN).ToArray();
+                data = splited.Select(a => float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out float m) ? m : float.NaN).ToArray();
 
             }
             catch (IOTimeoutException)

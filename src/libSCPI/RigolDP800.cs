@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Ivi.Visa;
 using NationalInstruments.Visa;
 
@@ -46,7 +47,7 @@ namespace libSCPI{
             string s2 = null;
             try{
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException){
@@ -69,7 +70,7 @@ namespace libSCPI{
             string s2 = null;
             try{
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException){
@@ -107,7 +108,7 @@ namespace libSCPI{
             string s2 = null;
             try{
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException){
@@ -129,7 +130,7 @@ namespace libSCPI{
 			string s2 = null;
 			try{
 				s2 = rawIO.ReadString();
-				float result = float.TryParse(s2, out result) ? result : float.NaN;
+				float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
 				return result;
 			}
 			catch (IOTimeoutException){
@@ -167,7 +168,7 @@ namespace libSCPI{
             string s2 = null;
             try{
                 s2 = rawIO.ReadString();
-                float result = float.TryParse(s2, out result) ? result : float.NaN;
+                float result = float.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : float.NaN;
                 return result;
             }
             catch (IOTimeoutException){

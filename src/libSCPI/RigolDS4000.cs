@@ -138,8 +138,8 @@ namespace libSCPI
             {
                 r = raw.ReadString();
 
-                // Here the reply is parsed with the current culture and no separator
-                // normalisation, unlike GetPhase.
+                // The separator is normalised as in GetPhase.
+                r = r.Replace(".", Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 if (float.TryParse(r, out float m))
                 {
                     return m;

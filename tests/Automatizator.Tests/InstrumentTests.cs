@@ -1,6 +1,9 @@
 using System;
 using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using libSCPI;
 using NationalInstruments.Visa;
 using Xunit;
@@ -13,6 +16,17 @@ namespace Automatizator.Tests
     /// </summary>
     public class InstrumentTests
     {
+        /// <summary>
+        /// Runs a case under the lab's Czech culture, which writes a decimal comma.
+        /// </summary>
+        static void UnderCommaCulture(Action test)
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("cs-CZ");
+            try { test(); }
+            finally { CultureInfo.CurrentCulture = before; }
+        }
+
         [Fact]
         public void Meatest133C_SendsSettingsAndReadsThemBack()
         {
@@ -60,6 +74,29 @@ namespace Automatizator.Tests
             m.FlickerSet(230, 1, 110);
             calibrator.Received("PHAR:VOLT1 230", "PHAR:VOLT3:MOD 0.361", "PHAR:FREQ 50", "PHAR:FREQ:MOD 0.9166667", "OUTP:STAT ON");
             Assert.True(m.GetSwitchState());
+
+            UnderCommaCulture(() =>
+            {
+                m.FrequencySmoothTransition(50.5f, 10);
+                calibrator.Received("PACE:FREQ?", "PACE:FREQ 51.5", "PACE:FREQ 50.5");
+            });
+        }
+
+        [Fact]
+        public void Meatest133C_SilentInstrumentDoesNotHang()
+        {
+            string address = StandIn.NewAddress();
+            TcpListener listener = new TcpListener(IPAddress.Parse(address), 23);
+            listener.Start();
+            try
+            {
+                Task<Meatest133C> connect = Task.Run(() => new Meatest133C(address));
+                using Socket instrument = listener.AcceptSocket();
+                Assert.True(connect.Wait(20000), "no reply was waited for without end");
+                using Meatest133C m = connect.Result;
+                Assert.False(m.GetSwitchState());
+            }
+            finally { listener.Stop(); }
         }
 
         [Fact]
@@ -100,8 +137,11 @@ namespace Automatizator.Tests
                 "SOURce:PHASe1:VOLTage:RANGe? LOW", "SOURce:PHASe1:VOLTage:RANGe? HIGH",
                 "SOURce:PHASe1:VOLTage:MHARmonics:HARMonic3 100,45", "SOURce:PHASe1:VOLTage:STATe ON", "OUTPut:STATe ON");
 
-            f.CurrHarmDegRange(1, 2.5f, 0);
-            calibrator.Received("SOURce:PHASe1:CURRent:RANGe?", "SOURce:PHASe1:CURRent:MHARmonics:HARMonic1 2.5,0");
+            UnderCommaCulture(() =>
+            {
+                f.CurrHarmDegRange(1, 2.5f, 0);
+                calibrator.Received("SOURce:PHASe1:CURRent:RANGe?", "SOURce:PHASe1:CURRent:MHARmonics:HARMonic1 2.5,0");
+            });
             f.CurrHarmDegRange(1, 0.01f, 90);
             calibrator.Received("SOURce:PHASe1:CURRent:STATe?", "SOURce:PHASe1:CURRent:STATe OFF", "SOURce:PHASe1:CURRent:RANGe 0.05,0.05",
                 "SOURce:PHASe1:CURRent:MHARmonics:HARMonic1 0.01,90");
@@ -110,6 +150,7 @@ namespace Automatizator.Tests
             Assert.Equal(50f, f.GetFrequency());
             f.FrequencySmoothTransition(52.5f, 10);
             calibrator.Received("SOURce:FREQuency 51", "SOURce:FREQuency 52", "SOURce:FREQuency 52.5");
+            UnderCommaCulture(() => Assert.Equal(52.5f, f.GetFrequency()));
 
             f.FlickerSet(230, 2, 4800);
             calibrator.Received("SOURce:PHASe1:VOLTage:RANGe 230,230", "SOURce:PHASe1:VOLTage:MHARmonics:HARMonic1 230,0",
@@ -145,6 +186,7 @@ namespace Automatizator.Tests
             Assert.Equal(230.125f, a.GetRES());
             meter.Received("CONF:VOLT:AC 100", "CONF:CURR:AC AUTO", "CONF:TEMP FTH", "TEMP:TRAN:FTH:TYPE 5000", "TEMP:NPLC 10", "CONF:RES");
             Assert.Equal("+0,\"No error\"\n", a.GetERROR());
+            UnderCommaCulture(() => Assert.Equal(230.125f, a.GetDCV()));
         }
 
         [Fact]
@@ -158,6 +200,7 @@ namespace Automatizator.Tests
 
             dp.SetV(1, 12.5f);
             Assert.Equal(12.5f, dp.GetV(1));
+            UnderCommaCulture(() => Assert.Equal(12.5f, dp.GetV(1)));
             dp.SetV(5, 10);
             supply.Received("SOUR1:VOLT 12.5", "SOUR1:VOLT?", "SOUR2:VOLT 5", "SOUR3:VOLT 5");
             Assert.Equal(10f, dp.GetV(5));
@@ -187,6 +230,7 @@ namespace Automatizator.Tests
             using RigolDL3000 dl = new RigolDL3000(address);
 
             Assert.Equal(12.5f, dl.MeasV());
+            UnderCommaCulture(() => Assert.Equal(12.5f, dl.MeasV()));
             Assert.Equal(3.25f, dl.MeasA(RigolDL3000.MeasType.MAX));
             Assert.Equal(4.5f, dl.MeasR());
             Assert.Equal(40.5f, dl.MeasW());
@@ -223,6 +267,7 @@ namespace Automatizator.Tests
             Assert.Equal(90f, ds.GetPhase(1, 2), 3);
             scope.Received(":MEASure:COUNter:VALue?", ":MEASure:STATistic:RESet", ":MEASure:RDELay:SAVerage? CHAN1,CHAN2");
             Assert.Equal(1.5e-6f, ds.ReadRiseTime(3));
+            UnderCommaCulture(() => Assert.Equal(1.5e-6f, ds.ReadRiseTime(3)));
 
             Assert.True(float.IsNaN(ds.GetPhase(0, 2)));
             Assert.True(float.IsNaN(ds.GetPhase(1, 5)));
@@ -280,6 +325,10 @@ namespace Automatizator.Tests
             pot.GetHistory(4);
             unit.Received("CH:6:OUT:1", "CH:4:OUT:?", "CH:2:OUT:0", "CH:2:OUT:?", "CH:4:VOLT:230", "CH:4:VOLT:?", "CH:4:HISTORY:?");
             Assert.NotNull(unit.Next(l => l == "< OUT:1,VOLT:230"));
+            // A history longer than one receive is read whole, so the next query gets its own answer.
+            for (uint v = 0; v < 150; v++) pot.SetVoltage(8, v);
+            pot.GetHistory(8);
+            Assert.Equal(149u, pot.GetVoltage(8));
 
             Assert.Throws<Exception>(() => pot.GetSwitchState(6));
             Assert.Throws<Exception>(() => pot.GetVoltage(0));

@@ -659,9 +659,9 @@ namespace Automatizator
               * This code demonstrates sending synchronous read & write commands
               * to an instrument
               */
-            SCPIcmd(session, ECmdType.WriteNoParse, "CONF:VOLT:DC AUTO");
-            SCPIcmd(session, ECmdType.WriteNoParse, "SAMP:COUN 1");
-            SCPIcmd(session, ECmdType.ReadToFile, "READ?");
+            SCPIcmd(session, ECmdType.Write, "CONF:VOLT:DC AUTO");
+            SCPIcmd(session, ECmdType.Write, "SAMP:COUN 1");
+            SCPIcmd(session, ECmdType.WriteRead, "READ?");
             session.Dispose();
             resourceManager.Dispose();
         }
@@ -681,8 +681,8 @@ namespace Automatizator
               * This code demonstrates sending synchronous read & write commands
               * to an instrument
               */
-            SCPIcmd(session, ECmdType.WriteNoParse, 1000, ":OUTP CH2,ON");
-            SCPIcmd(session, ECmdType.WriteNoParse, 1000, ":OUTP CH2,OFF");
+            SCPIcmd(session, ECmdType.Write, 1000, ":OUTP CH2,ON");
+            SCPIcmd(session, ECmdType.Write, 1000, ":OUTP CH2,OFF");
             session.Dispose();
             resourceManager.Dispose();
         }
@@ -703,18 +703,18 @@ namespace Automatizator
               * to an instrument
               */
 
-            SCPIcmd(session, ECmdType.ReadToFile, "*IDN?");
-            SCPIcmd(session, ECmdType.ReadToFile, ":MEASure:VAMP? CHAN1");
-            SCPIcmd(session, ECmdType.ReadToFile, ":MEASure:VAMP? CHAN2");
-            SCPIcmd(session, ECmdType.ReadToFile, ":SYSTem:TIME?");
-            SCPIcmd(session, ECmdType.WriteNoParse, ":MEASure:COUNter:SOURce CHAN1");
-            SCPIcmd(session, ECmdType.ReadToFile, ":MEASure:COUNter:VALue?");
-            SCPIcmd(session, ECmdType.WriteNoParse, ":MEASure:RDELay:SAVerage CHAN1,CHAN2");
-            SCPIcmd(session, ECmdType.WriteNoParse, ":MEASure:STATistic:RESet");
-            SCPIcmd(session, ECmdType.ReadToFile, ":MEASure:RDELay:SAVerage? CHAN1,CHAN2");
+            SCPIcmd(session, ECmdType.WriteRead, "*IDN?");
+            SCPIcmd(session, ECmdType.WriteRead, ":MEASure:VAMP? CHAN1");
+            SCPIcmd(session, ECmdType.WriteRead, ":MEASure:VAMP? CHAN2");
+            SCPIcmd(session, ECmdType.WriteRead, ":SYSTem:TIME?");
+            SCPIcmd(session, ECmdType.Write, ":MEASure:COUNter:SOURce CHAN1");
+            SCPIcmd(session, ECmdType.WriteRead, ":MEASure:COUNter:VALue?");
+            SCPIcmd(session, ECmdType.Write, ":MEASure:RDELay:SAVerage CHAN1,CHAN2");
+            SCPIcmd(session, ECmdType.Write, ":MEASure:STATistic:RESet");
+            SCPIcmd(session, ECmdType.WriteRead, ":MEASure:RDELay:SAVerage? CHAN1,CHAN2");
 
-            SCPIcmd(session, ECmdType.WriteNoParse, ":STOP");
-            SCPIcmd(session, ECmdType.WriteNoParse, ":WAV:MODE NORM");
+            SCPIcmd(session, ECmdType.Write, ":STOP");
+            SCPIcmd(session, ECmdType.Write, ":WAV:MODE NORM");
 
             session.Dispose();
             resourceManager.Dispose();

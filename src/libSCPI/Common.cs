@@ -9,7 +9,7 @@ namespace libSCPI
     /// </summary>
     static class Common
     {
-        public enum ECmdType : byte { Write = 0, Read = 1, WriteRead = 2, eWriteDelay = Write, NoReturning = Write, WriteNoParse = Write, ReadToFile = WriteRead }
+        public enum ECmdType : byte { Write = 0, Read = 1, WriteRead = 2 }
 
         /// <summary>
         /// Writes and/or reads depending on ect. A read timeout is reported on the console instead

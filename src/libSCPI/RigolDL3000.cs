@@ -390,9 +390,9 @@ namespace libSCPI
         /// </summary>
         public void Trigger()
         {
-            // All setters go through Common.SCPIcmd with eWriteDelay and read no reply. An
+            // All setters go through Common.SCPIcmd with ECmdType.Write and read no reply. An
             // instrument that rejects a value gives no sign of it here.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":TRIGger");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":TRIGger");
         }
 
         /// <summary>
@@ -416,13 +416,13 @@ namespace libSCPI
             switch (t)
             {
                 case TrigSrc.BUS:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":TRIG:SOUR BUS");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":TRIG:SOUR BUS");
                     break;
                 case TrigSrc.EXTernal:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":TRIG:SOUR EXT");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":TRIG:SOUR EXT");
                     break;
                 case TrigSrc.MANUal:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":TRIG:SOUR MANU");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":TRIG:SOUR MANU");
                     break;
             }
         }
@@ -432,7 +432,7 @@ namespace libSCPI
         /// </summary>
         public void SwON()
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:INP:STAT 1");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:INP:STAT 1");
         }
 
         /// <summary>
@@ -440,7 +440,7 @@ namespace libSCPI
         /// </summary>
         public void SwOFF()
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:INP:STAT 0");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:INP:STAT 0");
         }
 
         /// <summary>
@@ -462,16 +462,16 @@ namespace libSCPI
             switch (f)
             {
                 case Function.CC:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC CURR");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC CURR");
                     break;
                 case Function.CR:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC RES");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC RES");
                     break;
                 case Function.CV:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC VOLT");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC VOLT");
                     break;
                 case Function.CP:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC POW");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC POW");
                     break;
             }
         }
@@ -493,16 +493,16 @@ namespace libSCPI
             switch (m)
             {
                 case Mode.FIXed:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC:MODE FIX");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC:MODE FIX");
                     break;
                 case Mode.LIST:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC:MODE LIST");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC:MODE LIST");
                     break;
                 case Mode.WAVe:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC:MODE WAV");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC:MODE WAV");
                     break;
                 case Mode.BATTery:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:FUNC:MODE BATT");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:FUNC:MODE BATT");
                     break;
             }
         }
@@ -512,7 +512,7 @@ namespace libSCPI
         /// </summary>
         public void TransientStart()
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:TRAN:STAT 1");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:TRAN:STAT 1");
         }
 
         /// <summary>
@@ -520,7 +520,7 @@ namespace libSCPI
         /// </summary>
         public void TransientStop()
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:TRAN:STAT 0");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:TRAN:STAT 0");
         }
         #endregion
 
@@ -537,7 +537,7 @@ namespace libSCPI
             // SCPI expects. For example, 1,5 becomes "1.5". No range check is made; out-of-range
             // values go to the instrument as they are. The same conversion is used by every
             // numeric setter below.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, "SOUR:CURR:LEV:IMM " + value.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, "SOUR:CURR:LEV:IMM " + value.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -549,10 +549,10 @@ namespace libSCPI
             switch (r)
             {
                 case Range.Min:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:RANG MIN");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:RANG MIN");
                     break;
                 case Range.Max:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:RANG MAX");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:RANG MAX");
                     break;
             }
         }
@@ -566,8 +566,8 @@ namespace libSCPI
         {
             // Rise and fall are sent as two separate commands, POS first and then NEG. If the
             // second write fails, only the rise slope has changed.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:SLEW:POS " + rise.ToString().Replace(',', '.'));
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:SLEW:NEG " + fall.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:SLEW:POS " + rise.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:SLEW:NEG " + fall.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -576,7 +576,7 @@ namespace libSCPI
         /// <param name="both">Náběh a pád</param>
         public void SetCurrSlew(float both)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:SLEW:BOTH " + both.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:SLEW:BOTH " + both.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace libSCPI
         /// <param name="von">Napětí</param>
         public void SetStartingVoltage(float von)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:VON " + von.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:VON " + von.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -593,7 +593,7 @@ namespace libSCPI
         /// </summary>
         public void CCSetVoltageLimit(float vlim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:VLIM " + vlim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:VLIM " + vlim.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -602,7 +602,7 @@ namespace libSCPI
         /// <param name="ilim">Proud do kterého se zátěž nemůže dostat</param>
         public void CCSetCurrentLimit(float ilim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:ILIM " + ilim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:ILIM " + ilim.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -623,13 +623,13 @@ namespace libSCPI
             switch (tm)
             {
                 case TransMode.CONTinuous:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:MODE CONT");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:MODE CONT");
                     break;
                 case TransMode.PULSe:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:MODE PULS");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:MODE PULS");
                     break;
                 case TransMode.TOGGle:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:MODE TOGG");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:MODE TOGG");
                     break;
             }
         }
@@ -643,8 +643,8 @@ namespace libSCPI
         {
             // A and B levels are sent one after another. A failure between the two leaves the
             // levels mismatched.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:ALEV " + a.ToString().Replace(',', '.'));
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:BLEV " + b.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:ALEV " + a.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:BLEV " + b.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -656,8 +656,8 @@ namespace libSCPI
         {
             // Widths are written in the same A-then-B order as the levels, with the same
             // partial-update risk.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:AWID " + a.ToString().Replace(',', '.'));
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:BWID " + b.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:AWID " + a.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:BWID " + b.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -666,7 +666,7 @@ namespace libSCPI
         /// <param name="freq">Frekvence Hz</param>
         public void SetTransientFrequency(float freq)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:FREQ " + freq.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:FREQ " + freq.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -675,7 +675,7 @@ namespace libSCPI
         /// <param name="per">Perioda v sekundách</param>
         public void SetTransientPeriod(float per)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:PER " + per.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:PER " + per.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace libSCPI
         public void SetTransientDuty(float dut)
         {
             // Only the A duty (ADUT) is set. B is left to whatever the instrument derives.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:CURR:TRAN:ADUT " + dut.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:CURR:TRAN:ADUT " + dut.ToString().Replace(',', '.'));
         }
         #endregion
 
@@ -697,7 +697,7 @@ namespace libSCPI
         /// <param name="value">Nižádané napětí (V)</param>
         public void SetV(float value)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:VOLT:LEV:IMM " + value.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:VOLT:LEV:IMM " + value.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -709,10 +709,10 @@ namespace libSCPI
             switch (r)
             {
                 case Range.Min:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:VOLT:RANG MIN");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:VOLT:RANG MIN");
                     break;
                 case Range.Max:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:VOLT:RANG MAX");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:VOLT:RANG MAX");
                     break;
             }
         }
@@ -723,7 +723,7 @@ namespace libSCPI
         /// <param name="vlim">Napětí, do kterého se může dostat</param>
         public void CVSetVoltageLimit(float vlim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:VOLT:VLIM " + vlim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:VOLT:VLIM " + vlim.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -732,7 +732,7 @@ namespace libSCPI
         /// <param name="ilim">Limitní proud (v Constant voltage režimu vždy na modulu protéká dostatečný proud na to, aby tam bylo nastavené napětí)</param>
         public void CVSetCurrentLimit(float ilim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:VOLT:ILIM " + ilim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:VOLT:ILIM " + ilim.ToString().Replace(',', '.'));
         }
         #endregion
 
@@ -743,7 +743,7 @@ namespace libSCPI
         /// <param name="value">Nižádaný odpor (Ohm)</param>
         public void SetR(float value)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:RES:LEV:IMM " + value.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:RES:LEV:IMM " + value.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -755,10 +755,10 @@ namespace libSCPI
             switch (r)
             {
                 case Range.Min:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:RES:RANG MIN");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:RES:RANG MIN");
                     break;
                 case Range.Max:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:RES:RANG MAX");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:RES:RANG MAX");
                     break;
             }
         }
@@ -769,7 +769,7 @@ namespace libSCPI
         /// <param name="vlim">Napětí (V)</param>
         public void CRSetVoltageLimit(float vlim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:RES:VLIM " + vlim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:RES:VLIM " + vlim.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -778,7 +778,7 @@ namespace libSCPI
         /// <param name="ilim">Proudový limit</param>
         public void CRSetCurrentLimit(float ilim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:RES:ILIM " + ilim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:RES:ILIM " + ilim.ToString().Replace(',', '.'));
         }
         #endregion
 
@@ -789,7 +789,7 @@ namespace libSCPI
         /// <param name="value">Nižádaný výkon (W)</param>
         public void SetP(float value)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:POW:LEV:IMM " + value.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:POW:LEV:IMM " + value.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -798,7 +798,7 @@ namespace libSCPI
         /// <param name="vlim">Napěťový limit</param>
         public void CPSetVoltageLimit(float vlim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:POW:VLIM " + vlim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:POW:VLIM " + vlim.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -807,7 +807,7 @@ namespace libSCPI
         /// <param name="ilim">Proudový limit</param>
         public void CPSetCurrentLimit(float ilim)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:POW:ILIM " + ilim.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:POW:ILIM " + ilim.ToString().Replace(',', '.'));
         }
         #endregion
 
@@ -820,16 +820,16 @@ namespace libSCPI
             switch (f)
             {
                 case Function.CC:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:MODE CC");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:MODE CC");
                     break;
                 case Function.CR:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:MODE CR");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:MODE CR");
                     break;
                 case Function.CV:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:MODE CV");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:MODE CV");
                     break;
                 case Function.CP:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:MODE CP");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:MODE CP");
                     break;
             }
         }
@@ -840,7 +840,7 @@ namespace libSCPI
         /// <param name="val">Hodnota proudu</param>
         public void SelectListRange(float val)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:RANG " + val.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:RANG " + val.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -853,7 +853,7 @@ namespace libSCPI
             // forever. Values outside that range throw before anything is sent.
             if (cnt < 0 || cnt > 99999)
                 throw (new Exception("cnt musí být v rozsahu 0 až 99999!"));
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:COUN " + cnt.ToString());
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:COUN " + cnt.ToString());
         }
 
         /// <summary>
@@ -866,7 +866,7 @@ namespace libSCPI
             // instrument is left unchanged.
             if (cnt < 2 || cnt > 512)
                 throw (new Exception("cnt musí být v rozsahu 2 až 512!"));
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:STEP " + cnt.ToString());
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:STEP " + cnt.ToString());
         }
 
         /// <summary>
@@ -878,7 +878,7 @@ namespace libSCPI
         {
             // The step index is formatted without a range check. Unlike SetNumOfStepExec, an index
             // outside 1-512 is passed straight to the instrument.
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, string.Format(":SOUR:LIST:LEV {0},",step) + val.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, string.Format(":SOUR:LIST:LEV {0},",step) + val.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -888,7 +888,7 @@ namespace libSCPI
         /// <param name="width">Trvání (s)</param>
         public void SetListStepWidth(int step, float width)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, string.Format(":SOUR:LIST:WID {0},", step) + width.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, string.Format(":SOUR:LIST:WID {0},", step) + width.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -898,7 +898,7 @@ namespace libSCPI
         /// <param name="slew">Vzestup a sestup</param>
         public void SetListStepSlew(int step, float slew)
         {
-            Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, string.Format(":SOUR:LIST:SLEW {0},", step) + slew.ToString().Replace(',', '.'));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, string.Format(":SOUR:LIST:SLEW {0},", step) + slew.ToString().Replace(',', '.'));
         }
 
         /// <summary>
@@ -918,10 +918,10 @@ namespace libSCPI
             switch (st)
             {
                 case EndState.LAST:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:END LAST");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:END LAST");
                     break;
                 case EndState.OFF:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:LIST:END OFF");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:LIST:END OFF");
                     break;
             }
         }
@@ -945,10 +945,10 @@ namespace libSCPI
             switch (tch)
             {
                 case TimeChange.ADD:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:WAV:TIM ADD");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:WAV:TIM ADD");
                     break;
                 case TimeChange.SUB:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:WAV:TIM SUB");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:WAV:TIM SUB");
                     break;
             }
         }
@@ -971,10 +971,10 @@ namespace libSCPI
             switch (ts)
             {
                 case TimeStep.x1:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:WAV:TST 1");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:WAV:TST 1");
                     break;
                 case TimeStep.x10:
-                    Common.SCPIcmd(mbSession, Common.ECmdType.eWriteDelay, ":SOUR:WAV:TST 10");
+                    Common.SCPIcmd(mbSession, Common.ECmdType.Write, ":SOUR:WAV:TST 10");
                     break;
             }
         }

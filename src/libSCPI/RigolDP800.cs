@@ -90,7 +90,7 @@ namespace libSCPI{
                 Console.WriteLine("Channel musi byt 1, 2 nebo 3!");
                 return;
             }
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"SOUR{channel}:VOLT " + value.ToString().Replace(",", "."));
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"SOUR{channel}:VOLT " + value.ToString().Replace(",", "."));
         }
 
         public float GetA(int channel){
@@ -150,7 +150,7 @@ namespace libSCPI{
 				Console.WriteLine("Channel musi byt 1, 2 nebo 3!");
 				return;
 			}
-			Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"SOUR{channel}:CURR " + value.ToString().Replace(",", "."));
+			Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"SOUR{channel}:CURR " + value.ToString().Replace(",", "."));
 		}
 
 		public float MeasW(int channel){
@@ -203,7 +203,7 @@ namespace libSCPI{
 				Console.WriteLine("Channel musi byt 1, 2 nebo 3!");
 				return;
 			}
-			Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $":OUTP CH{channel},ON");
+			Common.SCPIcmd(mbSession, Common.ECmdType.Write, $":OUTP CH{channel},ON");
 		}
 
         public void SwOFF(int channel){
@@ -217,7 +217,7 @@ namespace libSCPI{
                 Console.WriteLine("Channel musi byt 1, 2 nebo 3!");
                 return;
             }
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $":OUTP CH{channel},OFF");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $":OUTP CH{channel},OFF");
         }
         #endregion member_methods
 

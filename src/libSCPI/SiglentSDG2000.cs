@@ -79,7 +79,7 @@ namespace libSCPI
             // Commas in the number are changed to points because the instrument expects a decimal
             // point whatever the local culture. The value is then read back, and a difference
             // larger than 1 mV is reported.
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:BSWV AMP,{amplitude.ToString().Replace(',', '.')}");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:BSWV AMP,{amplitude.ToString().Replace(',', '.')}");
             float vysl = GetAmplitude(channel);
             if (Math.Abs(vysl - amplitude) > 0.001) Console.WriteLine($"Pozor! Místo žádané amplitudy {amplitude}V je nastavena amplituda {vysl}V");
 
@@ -95,7 +95,7 @@ namespace libSCPI
             // Amplitude is read before and after the frequency change because the instrument may
             // alter amplitude at some frequencies. Any change is reported but not corrected.
             float before = GetAmplitude(channel);
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:BSWV FRQ,{freq.ToString().Replace(',', '.')}");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:BSWV FRQ,{freq.ToString().Replace(',', '.')}");
             float after = GetAmplitude(channel);
             if (before != after) Console.WriteLine($"Pozor! Při frekvenci {freq} se změnila amplituda z {before}V na {after}V!");
         }
@@ -110,7 +110,7 @@ namespace libSCPI
 
             // Enables internal sine amplitude modulation with the given rate and depth, using
             // points as decimals.
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:MDWV AM,STATE,ON,SRC,INT,MDSP,SINE,"
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:MDWV AM,STATE,ON,SRC,INT,MDSP,SINE,"
                                                                         + $"FRQ,{modFreq.ToString().Replace(',', '.')},DEPTH,{modDepth.ToString().Replace(',', '.')}");
         }
 
@@ -122,7 +122,7 @@ namespace libSCPI
                 return;
             }
 
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:OUTP ON");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:OUTP ON");
         }
 
         public void SwitchOFF(int channel)
@@ -133,7 +133,7 @@ namespace libSCPI
                 return;
             }
 
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:OUTP OFF");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:OUTP OFF");
         }
 
         public void WaveCombineON(int channel)
@@ -144,7 +144,7 @@ namespace libSCPI
                 return;
             }
 
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:CMBN ON");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:CMBN ON");
         }
 
         public void WaveCombineOFF(int channel)
@@ -155,7 +155,7 @@ namespace libSCPI
                 return;
             }
 
-            Common.SCPIcmd(mbSession, Common.ECmdType.NoReturning, $"C{channel}:CMBN OFF");
+            Common.SCPIcmd(mbSession, Common.ECmdType.Write, $"C{channel}:CMBN OFF");
         }
         #endregion Class_Implementation
 

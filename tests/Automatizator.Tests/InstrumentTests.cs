@@ -344,8 +344,8 @@ namespace Automatizator.Tests
             using ResourceManager rm = new ResourceManager();
             using MessageBasedSession session = rm.Open("TCPIP0::" + address + "::INSTR");
 
-            Common.SCPIcmd(session, Common.ECmdType.NoReturning, "SOUR1:VOLT 3.5");
-            Common.SCPIcmd(session, Common.ECmdType.ReadToFile, 100, "SOUR1:VOLT?");
+            Common.SCPIcmd(session, Common.ECmdType.Write, "SOUR1:VOLT 3.5");
+            Common.SCPIcmd(session, Common.ECmdType.WriteRead, 100, "SOUR1:VOLT?");
             Common.SCPIcmd(session, "*IDN?");
             supply.Received("SOUR1:VOLT 3.5", "SOUR1:VOLT?", "*IDN?");
             // Each reply was read by the call that asked for it, so none is left over.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using NationalInstruments.Visa;
-using NationalInstruments.Visa.Internal;
 using Ivi.Visa;
 
 namespace libSCPI
@@ -44,8 +43,8 @@ namespace libSCPI
         /// </summary>
         public void Dispose()
         {
-            ((Disposable)mbSession).Dispose();
-            ((Disposable)rs).Dispose();
+            mbSession.Dispose();
+            rs.Dispose();
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using NationalInstruments.Visa;
-using NationalInstruments.Visa.Internal;
 using Ivi.Visa;
 
 namespace libSCPI
@@ -31,8 +30,8 @@ namespace libSCPI
         /// </summary>
         public void Dispose()
         {
-            ((Disposable)mbSession).Dispose();
-            ((Disposable)rs).Dispose();
+            mbSession.Dispose();
+            rs.Dispose();
         }
 
         /// <summary>

@@ -23,20 +23,11 @@ namespace Ivi.Visa
     }
 }
 
-namespace NationalInstruments.Visa.Internal
-{
-    public abstract class Disposable : IDisposable
-    {
-        public abstract void Dispose();
-    }
-}
-
 namespace NationalInstruments.Visa
 {
     using Ivi.Visa;
-    using NationalInstruments.Visa.Internal;
 
-    public class ResourceManager : Disposable
+    public class ResourceManager : IDisposable
     {
         public const int RawSocketPort = 5025;
 
@@ -62,10 +53,10 @@ namespace NationalInstruments.Visa
             return new string[0];
         }
 
-        public override void Dispose() { }
+        public void Dispose() { }
     }
 
-    public class MessageBasedSession : Disposable
+    public class MessageBasedSession : IDisposable
     {
         readonly RawIOChannel channel;
 
@@ -76,7 +67,7 @@ namespace NationalInstruments.Visa
 
         public IMessageBasedRawIO RawIO => channel;
 
-        public override void Dispose()
+        public void Dispose()
         {
             channel.Close();
         }

@@ -741,14 +741,6 @@ namespace Automatizator
         }
 
         /// <summary>
-        /// Odečet Pst po každém kroku flikru, viz SynchronizujAOdecti1.
-        /// </summary>
-        private static void IepSite_Read(string logFile, libModbus.Modbus modbus)
-        {
-            SynchronizujAOdecti1(modbus, logFile);
-        }
-
-        /// <summary>
         /// Same body as SynchronizujAOdecti1, including the same register and format.
         /// </summary>
         private static void SynchronizujAOdecti2(libModbus.Modbus modbus, string logFile)
@@ -775,14 +767,14 @@ namespace Automatizator
         }
 
         /// <summary>
-        /// Přístroje a jejich poslední načtená napětí pro ModbusSnifferTest; ad(id) načte přístroj id.
+        /// Přístroje a jejich poslední načtená napětí pro ModbusSnifferTest; NactiNapeti(id) načte přístroj id.
         /// </summary>
-        class g
+        class SnifferDevices
         {
             public libModbus.Modbus[] modbus;
             public float[][] arr;
 
-            public Task ad(int id)
+            public Task NactiNapeti(int id)
             {
                 return NactiNapetiAsync(arr, modbus, id);
             }

@@ -50,23 +50,23 @@ namespace Automatizator
 
             // Every step uses 4800 CPM, although the header text also lists other rates.
             K6100A.FlickerSet(0.8f * Unom, 0.4f, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(1f * Unom, 0.4f, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(1.2f * Unom, 0.4f, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(0.8f * Unom, 1, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(1f * Unom, 1, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(1.2f * Unom, 1, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(0.8f * Unom, 2, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(1f * Unom, 2, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
             K6100A.FlickerSet(1.2f * Unom, 2, 4800, 0);
-            IepSite_Read(logFile, modbus);
+            SynchronizujAOdecti1(modbus, logFile);
 
             K6100A.VoltSwOFF();
             K6100A.CurrSwOFF();

@@ -673,7 +673,7 @@ namespace Automatizator
         static void ModbusSnifferTest(string logFile)
         {
             // Nastavení modbusu
-            Program.g vars = new Program.g();
+            SnifferDevices vars = new SnifferDevices();
             // Slots 0–2 are separate TCP meters. Slot 3 is one connection whose slave address is
             // changed to reach several devices.
             vars.modbus = new libModbus.Modbus[4];
@@ -693,9 +693,9 @@ namespace Automatizator
 
                 // The three tasks are started before any wait, so their reads can overlap. All
                 // three must finish before the shared connection is used and the line is printed.
-                t[0] = vars.ad(0);
-                t[1] = vars.ad(1);
-                t[2] = vars.ad(2);
+                t[0] = vars.NactiNapeti(0);
+                t[1] = vars.NactiNapeti(1);
+                t[2] = vars.NactiNapeti(2);
 
                 t[0].Wait();
                 t[1].Wait();

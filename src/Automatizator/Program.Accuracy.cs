@@ -50,7 +50,6 @@ namespace Automatizator
             Thread.Sleep(10000);
 
             
-            tmp = "";
             tmp = "Činný výkon 80%, 100%, 120% Unom, 1% 2% 5% 10% 20% 50% 100% 120% Inom, PF 1\n";
             Console.WriteLine(tmp);
             try { File.AppendAllText(logFile, tmp); }

@@ -350,12 +350,12 @@ namespace Automatizator
 
         /// <summary>
         /// The console gets the string unchanged; only the file copy has points turned into commas
-        /// when commaToDot is true. A failed write prints a message and is not thrown further.
+        /// when dotToComma is true. A failed write prints a message and is not thrown further.
         /// </summary>
-        private static void logConsoleAndFile (string logFile, string s, bool commaToDot = true)
+        private static void logConsoleAndFile (string logFile, string s, bool dotToComma = true)
         {
             Console.WriteLine(s);
-            if (commaToDot) s = s.Replace('.', ',');
+            if (dotToComma) s = s.Replace('.', ',');
             try
             {
                 File.AppendAllText(logFile, s + Environment.NewLine);
@@ -410,7 +410,6 @@ namespace Automatizator
                 float Uin = Uin_min + (Uin_max - Uin_min) / UinSteps * i;
                 arrUin[i] = Uin;
                 DP800.SetV(5, Uin);
-                int wait = 5000;
                 while (Math.Abs(DP800.MeasV(5) - Uin) > 0.05f) ;
                 Thread.Sleep(1000);
                 s = $"Uin\t{Uin.ToString("0.000")}\tV\n";
@@ -551,9 +550,7 @@ namespace Automatizator
             float fi3;
             float iu;
             float iemupx;
-            float iemupy;
             float iemunx;
-            float iemuny;
 
             while (true)
             {
@@ -592,15 +589,15 @@ namespace Automatizator
                 var eb2 = i2 * Math.Sin(fi2 + 4 * Math.PI / 3);
                 var ec2 = i3 * Math.Sin(fi3 + 4 * Math.PI / 3);
 
-                var denom1 = a + db + ec;
-                var dummy = a2 + db2 + ec2;
+                var posRe = a + db + ec;
+                var posIm = a2 + db2 + ec2;
 
-                iemupx = (float)Math.Sqrt(denom1 * denom1 + dummy * dummy) / 3;
+                iemupx = (float)Math.Sqrt(posRe * posRe + posIm * posIm) / 3;
 
-                var denom2 = a + eb + dc;
-                var dummy2 = a2 + eb2 + dc2;
+                var negRe = a + eb + dc;
+                var negIm = a2 + eb2 + dc2;
 
-                iemunx = (float)Math.Sqrt(denom2 * denom2 + dummy2 * dummy2) / 3;
+                iemunx = (float)Math.Sqrt(negRe * negRe + negIm * negIm) / 3;
 
                 // iu is the ratio of the two components in percent; if iemupx is zero the float
                 // result is Infinity or NaN, not an exception.

@@ -178,8 +178,6 @@ namespace Automatizator
             gen.SwitchON(1);
             gen.SwitchON(2);
 
-            log = "";
-
             // Channel 2 steps in 50 Hz multiples from 50 Hz to 99 950 Hz, 1999 steps at about 1 s
             // each, so the sweep takes over half an hour.
             for (int i = 1; i < 2000; i++)
@@ -934,7 +932,7 @@ namespace Automatizator
                 // The current setpoint is a fraction of maxI = 5 A.
                 float curI = (float)(i * maxI);
 
-                U.CurrHarmDegRange(1, (float)curI * mulI, 0.0f);
+                U.CurrHarmDegRange(1, curI * mulI, 0.0f);
                 Thread.Sleep(3000);
 
                 float[] fresultI = m.ReadModbusFloatArray(libModbus.Modbus.Curr_I1.Reg, 3, 4);

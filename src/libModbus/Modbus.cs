@@ -24,10 +24,10 @@ namespace libModbus
             adresa = addr;
             mbIP = ip;  
             mbPort = port;
-            System.Net.IPEndPoint ipLocalEndPoint = new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(ip)[0], port);
-            ETH = new System.Net.Sockets.Socket(ipLocalEndPoint.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            System.Net.IPEndPoint ipEndPoint = new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(ip)[0], port);
+            ETH = new System.Net.Sockets.Socket(ipEndPoint.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
             ETH.ReceiveTimeout = 1000;
-            ETH.Connect(ipLocalEndPoint);
+            ETH.Connect(ipEndPoint);
             StringFormat = format;
         }
 
@@ -40,10 +40,10 @@ namespace libModbus
             if (ETH == null)
                 return;
             ETH.Close();
-            System.Net.IPEndPoint ipLocalEndPoint = new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(mbIP)[0], mbPort);
-            ETH = new System.Net.Sockets.Socket(ipLocalEndPoint.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            System.Net.IPEndPoint ipEndPoint = new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(mbIP)[0], mbPort);
+            ETH = new System.Net.Sockets.Socket(ipEndPoint.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
             ETH.ReceiveTimeout = 1000;
-            ETH.Connect(ipLocalEndPoint);
+            ETH.Connect(ipEndPoint);
         }
 
         /// <summary>

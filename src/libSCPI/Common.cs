@@ -52,14 +52,14 @@ namespace libSCPI
         static void USBLocator()
         {
             ResourceManager r = new ResourceManager();
-            string[] gg = r.Find("USB?*INSTR").ToArray();
-            if (gg.Length == 0)
+            string[] resources = r.Find("USB?*INSTR").ToArray();
+            if (resources.Length == 0)
             {
                 System.Console.WriteLine("Can not find any device!");
             }
             else
             {
-                foreach (string s in gg)
+                foreach (string s in resources)
                 {
                     System.Console.WriteLine(s);
                 }

@@ -270,7 +270,7 @@ namespace libSCPI
             string range2 = float.Parse(s1[0], CultureInfo.InvariantCulture).ToString("0.0", CultureInfo.InvariantCulture) + "," + float.Parse(s1[1], CultureInfo.InvariantCulture).ToString("0.0", CultureInfo.InvariantCulture);
             bool hrmstate = false, Output = false;
             // The previous states are read only when the range changes. Otherwise both flags stay
-            // false, and line 239 and line 240 leave the outputs as they are.
+            // false, and the two ifs after VoltHarmDeg leave the outputs as they are.
             if (range2 != range)
             {
                 SendCmd("SOURce:PHASe1:VOLTage:STATe?");
